@@ -38,9 +38,9 @@ namespace AndroidHtmlUi
             {
                 var dt = dgv.DataSource;
                 dgv.UserEditing = true;
-                // This is the runtime type of the value already in the cell, not the column's
-                // declared type. Values other than float, double and decimal are converted to it.
-                var iscol = dt.Rows[rown][coln].GetType();
+                // The column's declared type. Values other than float, double and decimal are
+                // converted to it, so an empty (DBNull) cell can be edited too.
+                var iscol = dt.Columns[coln].DataType;
                 var newv = newValue.GetType();
                 // Floating and decimal values are re-parsed from text with InvariantCulture, so
                 // "1.5" reads as one and a half whatever the device culture. NumberStyles.Any also
@@ -228,16 +228,17 @@ namespace AndroidHtmlUi
             // The returned task completes only after a "close" request arrives for this form's Id.
             // The form leaves Forms only then, so awaiting the task is the way to know the Id is
             // free again.
+            ManualResetEventSlim mre = new ManualResetEventSlim(false);
+            OnReceiveRequest += (string formId, string controlId, string res) =>
+            {
+                // Requests for other forms, and any request other than "close", are
+                // ignored.
+                if (Id == formId && res == "close") mre.Set();
+            };
             return Task.Factory.StartNew(() =>
             {
-                using (ManualResetEventSlim mre = new ManualResetEventSlim(false))
+                using (mre)
                 {
-                    OnReceiveRequest += (string formId, string controlId, string res) =>
-                    {
-                        // Requests for other forms, and any request other than "close", are
-                        // ignored.
-                        if (Id == formId && res == "close") mre.Set();
-                    };
                     mre.Wait();
                     Forms.Remove(Id);
                 }
@@ -714,15 +715,15 @@ namespace AndroidHtmlUi
                 string check = control.Checked ? "checked" : string.Empty;
                 if (!string.IsNullOrWhiteSpace(control.Width) && !string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<label id='lbl{0}'><input {4} {5} type='radio' id='{0}' name='{1}' width='{2}' height='{3}'  />{6}</label>", control.Id, control.Width, control.Height, control.RadioGroup, disabled, check, control.Text);
+                    return string.Format("<label id='lbl{0}'><input {4} {5} type='radio' id='{0}' name='{1}' width='{2}' height='{3}'  />{6}</label>", control.Id, control.RadioGroup, control.Width, control.Height, disabled, check, control.Text);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Width))
                 {
-                    return string.Format("<label id='lbl{0}'><input {3} {4} type='radio' id='{0}' name='{1}' width='{2}' />{5}</label>", control.Id, control.Width, control.RadioGroup, disabled, check, control.Text);
+                    return string.Format("<label id='lbl{0}'><input {3} {4} type='radio' id='{0}' name='{1}' width='{2}' />{5}</label>", control.Id, control.RadioGroup, control.Width, disabled, check, control.Text);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<label id='lbl{0}'><input {3} {4} type='radio' id='{0}' name='{1}' height='{2}'  />{5}</label>", control.Id, control.Height, control.RadioGroup, disabled, check, control.Text);
+                    return string.Format("<label id='lbl{0}'><input {3} {4} type='radio' id='{0}' name='{1}' height='{2}'  />{5}</label>", control.Id, control.RadioGroup, control.Height, disabled, check, control.Text);
                 }
                 else
                 {
@@ -835,9 +836,7 @@ namespace AndroidHtmlUi
                 }
                 else
                 {
-                    // Without a width or height, no value attribute is written, so the browser's
-                    // default colour is shown.
-                    return string.Format("<input {1} type='color' id='{0}' />", control.Id, disabled);
+                    return string.Format("<input {1} type='color' id='{0}' value='{2}' />", control.Id, disabled, control.ColorHTML);
                 }
             }
             else if (cont.Type == "video")

@@ -59,10 +59,10 @@ namespace AndroidHtmlUi.Controls
             string result = string.Empty;
 
             string request = "{GetChecked}" + Id;
-            TableLayout.RaiseOnSendRequest(this.formId, Id, request);
 
-            // A new handler is added on every read and never removed.
-            TableLayout.OnReceiveRequest += (formId, controlId, res) =>
+            // The handler is added before the request is raised, so a reply given while the
+            // request is sent is read, and it is removed when the read ends.
+            TableLayout.OnReceiveRequestEventHandler handler = (formId, controlId, res) =>
             {
                 if (this.formId == formId && controlId == Id)
                 {
@@ -70,10 +70,13 @@ namespace AndroidHtmlUi.Controls
                     finished = true;
                 }
             };
+            TableLayout.OnReceiveRequest += handler;
+            TableLayout.RaiseOnSendRequest(this.formId, Id, request);
 
             //Wait for response
             for (int i = 0; finished == false && i <= 2000; i += 25)
                 Task.Delay(25).Wait();
+            TableLayout.OnReceiveRequest -= handler;
 
             // Throws if no reply arrives within the wait, since parsing an empty string fails; a
             // reply must be "true" or "false" in any casing.
