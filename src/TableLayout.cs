@@ -229,17 +229,19 @@ namespace AndroidHtmlUi
             // The form leaves Forms only then, so awaiting the task is the way to know the Id is
             // free again.
             ManualResetEventSlim mre = new ManualResetEventSlim(false);
-            OnReceiveRequest += (string formId, string controlId, string res) =>
+            OnReceiveRequestEventHandler close = (string formId, string controlId, string res) =>
             {
                 // Requests for other forms, and any request other than "close", are
                 // ignored.
                 if (Id == formId && res == "close") mre.Set();
             };
+            OnReceiveRequest += close;
             return Task.Factory.StartNew(() =>
             {
                 using (mre)
                 {
                     mre.Wait();
+                    OnReceiveRequest -= close;
                     Forms.Remove(Id);
                 }
             });
@@ -647,7 +649,7 @@ namespace AndroidHtmlUi
                 string disabled = !control.Enabled ? "disabled" : string.Empty;
                 if (!string.IsNullOrWhiteSpace(control.Width) && !string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<input {4} style='display: inline-block; width: {2}; height: {3};' , 'click');\" type='button' id='{0}' value='{1}' />", control.Id, control.Text, control.Width, control.Height, disabled);
+                    return string.Format("<input {4} style='display: inline-block; width: {2}; height: {3};' type='button' id='{0}' value='{1}' />", control.Id, control.Text, control.Width, control.Height, disabled);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Width))
                 {
@@ -855,19 +857,19 @@ namespace AndroidHtmlUi
                 string attributes = string.Format(" {0} {1} {2} ", disabled, autoplay, controls);
                 if (!string.IsNullOrWhiteSpace(control.Width) && !string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<video {5} style='display: inline-block; width: {3}; height: {4};' id='{0}'  width='{3}' height='{4}' <source src='{1}' type='{2}'>></video>", control.Id, control.Source, control.VideoType, control.Width, control.Height, attributes);
+                    return string.Format("<video {5} style='display: inline-block; width: {3}; height: {4};' id='{0}'  width='{3}' height='{4}'><source src='{1}' type='{2}'></video>", control.Id, control.Source, control.VideoType, control.Width, control.Height, attributes);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Width))
                 {
-                    return string.Format("<video {4} style='display: inline-block; width: {3};' id='{0}' width='{3}' <source src='{1}' type='{2}'> ></video>", control.Id, control.Source, control.VideoType, control.Width, attributes);
+                    return string.Format("<video {4} style='display: inline-block; width: {3};' id='{0}' width='{3}'><source src='{1}' type='{2}'></video>", control.Id, control.Source, control.VideoType, control.Width, attributes);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<video {4} style='display: inline-block; height: {3};' id='{0}' height='{3}' <source src='{1}' type='{2}'> ></video>", control.Id, control.Source, control.VideoType, control.Height, attributes);
+                    return string.Format("<video {4} style='display: inline-block; height: {3};' id='{0}' height='{3}'><source src='{1}' type='{2}'></video>", control.Id, control.Source, control.VideoType, control.Height, attributes);
                 }
                 else
                 {
-                    return string.Format("<video {3} id='{0}' <source src='{1}' type='{2}'></video>", control.Id, control.Source, control.VideoType, attributes);
+                    return string.Format("<video {3} id='{0}'><source src='{1}' type='{2}'></video>", control.Id, control.Source, control.VideoType, attributes);
                 }
             }
             else if (cont.Type == "audio")
@@ -885,19 +887,19 @@ namespace AndroidHtmlUi
                 string attributes = string.Format(" {0} {1} {2} ", disabled, autoplay, controls);
                 if (!string.IsNullOrWhiteSpace(control.Width) && !string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<audio {5} style='display: inline-block; width: {3}; height: {4};' id='{0}' width='{3}' height='{4}' <source src='{1}' type='{2}'> ></audio>", control.Id, control.Source, control.AudioType, control.Width, control.Height, attributes);
+                    return string.Format("<audio {5} style='display: inline-block; width: {3}; height: {4};' id='{0}' width='{3}' height='{4}'><source src='{1}' type='{2}'></audio>", control.Id, control.Source, control.AudioType, control.Width, control.Height, attributes);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Width))
                 {
-                    return string.Format("<audio {4} style='display: inline-block; width: {3};' id='{0}' width='{3}' <source src='{1}' type='{2}'>  ></audio>", control.Id, control.Source, control.AudioType, control.Width, attributes);
+                    return string.Format("<audio {4} style='display: inline-block; width: {3};' id='{0}' width='{3}'><source src='{1}' type='{2}'></audio>", control.Id, control.Source, control.AudioType, control.Width, attributes);
                 }
                 else if (!string.IsNullOrWhiteSpace(control.Height))
                 {
-                    return string.Format("<audio {4} style='display: inline-block; height: {3};' id='{0}' height='{3}' <source src='{1}' type='{2}'> ></audio>", control.Id, control.Source, control.AudioType, control.Height, attributes);
+                    return string.Format("<audio {4} style='display: inline-block; height: {3};' id='{0}' height='{3}'><source src='{1}' type='{2}'></audio>", control.Id, control.Source, control.AudioType, control.Height, attributes);
                 }
                 else
                 {
-                    return string.Format("<audio {3} id='{0}' <source src='{1}' type='{2}'></audio>", control.Id, control.Source, control.AudioType, attributes);
+                    return string.Format("<audio {3} id='{0}'><source src='{1}' type='{2}'></audio>", control.Id, control.Source, control.AudioType, attributes);
                 }
             }
             else if (cont.Type == "select")

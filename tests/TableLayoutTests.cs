@@ -66,6 +66,8 @@ namespace AndroidHtmlUi.Tests
             Assert.Contains("Native.raiseEvent('checkbox', 'checkedchange', this.checked.toString()", html);
             Assert.Contains("Native.raiseEvent('radio', 'checkedchange', this.checked.toString()", html);
             Assert.Contains("Native.raiseEvent('select', 'change', this.selectedIndex.toString()", html);
+            Assert.Contains("id='video'><source src='a.mp4'", html);
+            Assert.Contains("id='audio'><source src='a.mp3'", html);
         }
 
         [Fact]
