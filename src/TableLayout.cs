@@ -40,20 +40,20 @@ namespace AndroidHtmlUi
                 dgv.UserEditing = true;
                 // The column's declared type. Values other than float, double and decimal are
                 // converted to it, so an empty (DBNull) cell can be edited too.
-                var iscol = dt.Columns[coln].DataType;
-                var newv = newValue.GetType();
+                var columnType = dt.Columns[coln].DataType;
+                var newValueType = newValue.GetType();
                 // Floating and decimal values are re-parsed from text with InvariantCulture, so
                 // "1.5" reads as one and a half whatever the device culture. NumberStyles.Any also
                 // accepts thousands separators and a currency sign.
-                if (newv == typeof(float))
+                if (newValueType == typeof(float))
                 {
                     dt.Rows[rown][coln] = float.Parse(newValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture);
                 }
-                else if (newv == typeof(double))
+                else if (newValueType == typeof(double))
                 {
                     dt.Rows[rown][coln] = double.Parse(newValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture);
                 }
-                else if (newv == typeof(decimal))
+                else if (newValueType == typeof(decimal))
                 {
                     dt.Rows[rown][coln] = decimal.Parse(newValue.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture);
                 }
@@ -62,7 +62,7 @@ namespace AndroidHtmlUi
                     // Convert.ChangeType throws if the value cannot become the cell's type, for
                     // example "abc" into an Int32 cell. That exception lands in the catch and is
                     // shown as a toast, so the cell keeps its old value.
-                    dt.Rows[rown][coln] = Convert.ChangeType(newValue, iscol);
+                    dt.Rows[rown][coln] = Convert.ChangeType(newValue, columnType);
                 }
             }
             catch (Exception e)
