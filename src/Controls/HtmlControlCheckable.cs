@@ -17,9 +17,6 @@ namespace AndroidHtmlUi.Controls
 
         public HtmlControlCheckable(string id, int row, int column) : base(id, row, column)
         {
-            Id = id;
-            Row = row;
-            Column = column;
         }
 
         public void RaiseCheckedChangeEvent(CheckedEvent e)
@@ -48,7 +45,6 @@ namespace AndroidHtmlUi.Controls
                     // Once the form is shown, only a request is sent; the local field keeps its
                     // old value.
                     SetChecked(value);
-                    return;
                 }
             }
         }
